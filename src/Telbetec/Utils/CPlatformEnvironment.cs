@@ -1,0 +1,9 @@
+namespace Telbetec.Utils.Platform
+{
+    internal enum ePlatformType
+    {
+        Windows,
+        Linux,
+        Mac
+    }
+}
