@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Threading;
 using System.Text;
+using eLinkCommStates = Telbetec.RalriNex.LinkCommStates;
 
 namespace Telbetec.RalriNex
 {
@@ -210,7 +211,7 @@ namespace Telbetec.RalriNex
                     case "link_log":
                         if (("con".Equals(f_Value, StringComparison.InvariantCultureIgnoreCase)))
                         {
-                            m_LinkLog = new CConsoleLog(true);
+                            m_LinkLog = new ConsoleLog();
                             return eGRetVal.AllOk;
                         }
                         else if ((f_Value == null) || (f_Value == ""))

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.IO.Ports;
 using System.Threading;
+using eLinkCommStates = Telbetec.RalriNex.LinkCommStates;
 
 namespace Telbetec.RalriNex
 {

@@ -24,7 +24,7 @@ namespace Telbetec.ConUtils
 
 			using (var df = new Utils.DataFile())
 			{
-				if (df.OpenFile(asmPath) == Utils.FileOpStatus.NoError)
+				if (df.OpenFile(asmPath) == Telbetec.RalriNex.eGRetVal.AllOk)
 				{
 					int idx = 0;
 					while (df.ReadLine(out var ss))

@@ -190,6 +190,7 @@ namespace Telbetec.RalriNex {
     UnknownWarning      = unchecked((int) (0x20000000 | 0x0FFFFFFF)),
 
     AllOk = 0,
+    ReturnSuccess = AllOk,
 
     CommandAccepted = 0x00000001,
 
@@ -310,6 +311,8 @@ namespace Telbetec.RalriNex {
     ItemIndexValueOutOfRange             = AnyError | 0x01140009,
     DataValueOutOfRange                  = AnyError | 0x0114000A,
     ConfigValueOutOfRange                = AnyError | 0x0114000B,
+    InvalidParameter                     = AnyError | 0x0114000C,
+    InvalidBufferSize                    = AnyError | 0x0114000D,
     ReceiptModeNotGiven                  = AnyError | 0x01102001,
 
 

@@ -13,7 +13,7 @@ namespace Telbetec.Utils
         /// <summary>
         /// Unlike the Split function, it splits a strings according only to the first occurrence of the separator and returns the residue..
         /// </summary>
-        public static string SplitOnce(string source, out string residue, char splitChar)
+        public static string SplitOnce(this string source, out string residue, char splitChar)
         {
             if (String.IsNullOrEmpty(source)) { residue = null; return source; }
             int index = source.IndexOf(splitChar);

@@ -176,9 +176,9 @@ namespace Telbetec.RalriNex
 			switch( m_AppProtocol.GetState() ) {
 				case EcrState.NotConnected:
 					return eGRetVal.AllOk;
-				case EcrState.ConOnTable:
-				case EcrState.ConOnService:
-				case EcrState.ConOnReceipt:
+				case EcrState.TableOpen:
+				case EcrState.Connected:
+				case EcrState.ReceiptOpen:
 				case EcrState.Abort:
 					return eGRetVal.CommunicationInProgress;
 				default:

@@ -26,7 +26,7 @@ namespace Telbetec.EvsafenApp
         protected virtual DataFile OpenInputFile(string f_FileName)
         {
             DataFile dataFile = new DataFile();
-            if (dataFile.OpenFile(f_FileName, this.m_Encoding) != AppErrors.Success) return null;
+            if (dataFile.OpenFile(f_FileName, this.m_Encoding) != Telbetec.RalriNex.eGRetVal.AllOk) return null;
             return dataFile;
         }
 

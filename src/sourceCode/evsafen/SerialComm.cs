@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 
 using Telbetec.Utils;
+using Platform = Telbetec.Utils.Platform;
 
 using Thread = System.Threading.Thread;
 

@@ -2409,13 +2409,14 @@ namespace Telbetec.RalriNex
                 }
             }
 
+            int RecordIndex;
             if (m_FilterSettings.NonZero)
             {
                 return LeaveFunction(FunctionLevel.Internal1, eGRetVal.NotSupportedOperation, f_RecordData);
             }
             else
             {
-                Result = GetRecordIndex(f_RecordIndex, out int RecordIndex, false, true);
+                Result = GetRecordIndex(f_RecordIndex, out RecordIndex, false, true);
                 if (Result != eGRetVal.AllOk)
                 {
                     return LeaveFunction(FunctionLevel.External, Result, f_RecordData);

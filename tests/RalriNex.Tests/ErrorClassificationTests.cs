@@ -1,0 +1,32 @@
+using Telbetec.RalriNex;
+using Xunit;
+
+namespace Telbetec.RalriNex.Tests
+{
+	public class ErrorClassificationTests
+	{
+		[Fact]
+		public void ErrorWarningAndOkAreClassified()
+		{
+			using (var lib = new CCommLib())
+			{
+				Assert.Equal(eErrTypes.AllOk, lib.GetErrorType(eGRetVal.AllOk));
+				Assert.Equal(eErrTypes.AllOk, lib.GetErrorType(eGRetVal.TableOpenReadOneWriteOne));
+				Assert.Equal(eErrTypes.Warning, lib.GetErrorType(eGRetVal.UnknownSomeHeaderItems));
+				Assert.Equal(eErrTypes.DataError, lib.GetErrorType(eGRetVal.InvalidInputMissingData));
+				Assert.Equal(eErrTypes.CriticalError, lib.GetErrorType(eGRetVal.NotConnected));
+				Assert.Equal(eErrLevel.Warning_NotFullSupport, lib.GetErrorLevel(eGRetVal.UnknownSomeHeaderItems));
+				Assert.Equal(eErrLevel.UnknownError, lib.GetErrorLevel(eGRetVal.NotConnected));
+			}
+		}
+
+		[Fact]
+		public void CallOnUninitialisedLibraryIsRefused()
+		{
+			using (var lib = new CCommLib())
+			{
+				Assert.Equal(eGRetVal.EcrNotInitialised, lib.Connect(null, null));
+			}
+		}
+	}
+}
