@@ -190,7 +190,6 @@ namespace Telbetec.RalriNex {
     UnknownWarning      = unchecked((int) (0x20000000 | 0x0FFFFFFF)),
 
     AllOk = 0,
-    ReturnSuccess = AllOk,
 
     CommandAccepted = 0x00000001,
 

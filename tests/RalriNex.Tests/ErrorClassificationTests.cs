@@ -1,6 +1,9 @@
 using Telbetec.RalriNex;
 using Xunit;
 
+// The library keeps its configuration data and language texts in static caches: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Telbetec.RalriNex.Tests
 {
 	public class ErrorClassificationTests

@@ -26,7 +26,7 @@ namespace Telbetec.RalriNex.PublicInterface
 				return;
 			}
 			outputString.Append(value, 0, outputString.MaxCapacity);
-			if (returnValue != eGRetVal.ReturnSuccess) return;
+			if (returnValue != eGRetVal.AllOk) return;
 			returnValue = eGRetVal.InvalidBufferSize;
 		}
 
