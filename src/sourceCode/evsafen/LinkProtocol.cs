@@ -347,7 +347,7 @@ namespace Telbetec.RalriNex.LinkComm
                     response = eGRetVal.ConnectionLost;
                 }
             }
-            return eGRetVal.TimeOut;
+            return response;
         }
 
         /// <summary>

@@ -4524,6 +4524,7 @@ namespace Telbetec.RalriNex
             {
                 return LeaveFunction(FunctionLevel.External, Result);
             }
+            _ = HdType.SetUserHeader(cmdDef, GetMaxRecorClass);
             Result = HdType.ConvertHeaderForUser(cmdDef, out f_Header, lMinParams, lMaxParams);
             return LeaveFunction(FunctionLevel.External, Result, f_Header);
         }
