@@ -57,7 +57,7 @@ namespace Telbetec.EvsafenApp
                     if (done)
                     {
                         m_Progress.InfoText(eInfoText.EcrName, m_EcrName);
-                        m_Progress.InfoText(eInfoText.TableName, m_TableName ?? "-");
+                        m_Progress.InfoText(eInfoText.TableName, m_TableName);
                         m_Progress.InfoText(eInfoText.Operation, m_Operation);
                         if (m_Operation == "info")
                             done = ShowDeviceInfo(lib);

@@ -39,6 +39,7 @@ namespace Telbetec.Utils
         /// <param name="f_Encoding">The type of expected encoding.</param>
         public eGRetVal OpenFile(string f_FileName, Encoding f_Encoding)
         {
+            if (f_Encoding == null) return OpenFile(f_FileName);
             try
             {
                 if (!File.Exists(f_FileName)) return eGRetVal.ErrorOpeningFile;
