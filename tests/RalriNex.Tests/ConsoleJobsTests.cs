@@ -91,6 +91,9 @@ namespace Telbetec.RalriNex.Tests
 			Assert.Equal(8, Run(out _, "Euro-50XX", "/info", "/set:" + m_Settings));
 			Assert.Equal(18, Run(out output, "Euro-50TE", "NOSUCH", File_("x.csv"), "/read", "/type:csv", "/set:" + m_Settings));
 			Assert.Contains("TableNotSupported", output);
+			File.AppendAllText(m_Settings, "no_such_setting=1\n");
+			Assert.Equal(1, Run(out output, "Euro-50TE", "/info", "/set:" + m_Settings));
+			Assert.Contains("IncorrectSettingsFile: no_such_setting=1", output);
 		}
 	}
 }
