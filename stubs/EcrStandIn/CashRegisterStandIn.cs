@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace EcrStandIn
 {
-	/// <summary>A Euro-50 cash register stand-in: tables PLU, DEPT and LOGO, reports and receipts, served over TCP.</summary>
+	/// <summary>A Euro-50 cash register stand-in: tables PLU, DEPT and LOGO, reports and receipts, served over TCP or a serial line.</summary>
 	public sealed class CashRegisterStandIn : IDisposable
 	{
 		/* Device error codes, as ErrorTranslator maps them */
@@ -55,6 +55,7 @@ namespace EcrStandIn
 		private int m_DayReceipts, m_ZCount;
 		private TcpListener m_Listener;
 		private Thread m_AcceptThread;
+		private Stream m_Line;
 
 		/// <summary>Where requests and replies are logged (null: not logged).</summary>
 		public TextWriter Log { get; set; }
@@ -86,10 +87,19 @@ namespace EcrStandIn
 			return ((IPEndPoint)m_Listener.LocalEndpoint).Port;
 		}
 
+		/// <summary>Serves the serial line <paramref name="f_Device"/> (e.g. a socat pty end) on a background thread until it ends.</summary>
+		public void StartSerial(string f_Device)
+		{
+			m_Line = new FileStream(f_Device, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+			Log?.WriteLine("serving the serial line " + f_Device);
+			new Thread(() => { ServeLine(m_Line); Log?.WriteLine("serial line closed"); }) { IsBackground = true, Name = "EcrStandIn " + f_Device }.Start();
+		}
+
 		/// <summary>Stops listening and closes every open connection.</summary>
 		public void Stop()
 		{
 			m_Listener?.Stop();
+			m_Line?.Close();
 			lock (m_Clients)
 			{
 				m_Clients.ForEach(client => client.Close());
@@ -147,19 +157,24 @@ namespace EcrStandIn
 		private void ServeClient(TcpClient f_Client)
 		{
 			Log?.WriteLine("connection from " + f_Client.Client.RemoteEndPoint);
-			try
-			{
-				Serve(f_Client.GetStream());
-			}
-			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
-			{
-			}
+			ServeLine(f_Client.GetStream());
 			f_Client.Close();
 			lock (m_Clients)
 			{
 				m_Clients.Remove(f_Client);
 			}
 			Log?.WriteLine("connection closed");
+		}
+
+		private void ServeLine(Stream f_Stream)
+		{
+			try
+			{
+				Serve(f_Stream);
+			}
+			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
+			{
+			}
 		}
 
 		/// <summary>Answers the request lines read from a stream (a socket or a serial line) until it ends;
@@ -181,6 +196,7 @@ namespace EcrStandIn
 					byte[] reply = TextEncoding.GetBytes(Handle(TextEncoding.GetString(line.ToArray())) + "\n");
 					line.SetLength(0);
 					f_Stream.Write(reply, 0, reply.Length);
+					f_Stream.Flush();
 				}
 			}
 		}

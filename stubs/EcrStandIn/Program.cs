@@ -8,12 +8,13 @@ namespace EcrStandIn
 {
 	public static class Program
 	{
-		private const string c_Usage = "usage: EcrStandIn <port> [--type E50TE] [--country SK]";
+		private const string c_Usage = "usage: EcrStandIn <port> [--type E50TE] [--country SK] [--serial /dev/ttyECR1]";
 
-		/// <summary>EcrStandIn &lt;port&gt; [--type T] [--country CC]: serves 127.0.0.1:port until killed or stdin closes.</summary>
+		/// <summary>EcrStandIn &lt;port&gt; [--type T] [--country CC] [--serial DEVICE]: serves 127.0.0.1:port (and the serial line DEVICE,
+		/// e.g. a socat pty end) until killed or stdin closes.</summary>
 		public static int Main(string[] f_Args)
 		{
-			string type = "E50TE", country = "SK";
+			string type = "E50TE", country = "SK", serial = null;
 			if (f_Args.Length == 0 || !int.TryParse(f_Args[0], out int port) || f_Args.Length % 2 == 0)
 			{
 				Console.Error.WriteLine(c_Usage);
@@ -25,6 +26,7 @@ namespace EcrStandIn
 				{
 					case "--type": type = f_Args[i + 1]; break;
 					case "--country": country = f_Args[i + 1]; break;
+					case "--serial": serial = f_Args[i + 1]; break;
 					default:
 						Console.Error.WriteLine(c_Usage);
 						return 2;
@@ -33,7 +35,12 @@ namespace EcrStandIn
 			using (CashRegisterStandIn standIn = new CashRegisterStandIn(type, country) { Log = Console.Out })
 			{
 				port = standIn.Start(port);
-				Console.WriteLine("EcrStandIn: Euro-50 cash register stand-in, type " + type + ", country " + country + ", on 127.0.0.1:" + port);
+				if (serial != null)
+				{
+					standIn.StartSerial(serial);
+				}
+				Console.WriteLine("EcrStandIn: Euro-50 cash register stand-in, type " + type + ", country " + country + ", on 127.0.0.1:" + port
+					+ (serial != null ? " and " + serial : ""));
 				if (WatchStandardInput())
 				{
 					while (Console.In.Read() >= 0)

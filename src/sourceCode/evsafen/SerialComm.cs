@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO.Ports;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 
@@ -76,7 +78,7 @@ namespace Telbetec.RalriNex.LinkComm
             if (Platform.CurrentPlatform.IsUnixBased)
             {
                 sSettings = StrUtils.ReverseSplitOnce(portAndSettings, out sPortName, ':');
-                sPortName = sPortName.Trim();
+                sPortName = sPortName?.Trim();
                 if (IsValidWindowsComPort(sPortName))
                     // Linux name of port for COM ports is based on convention
                     sPortName = sPortName.ToUpperInvariant();
@@ -106,7 +108,7 @@ namespace Telbetec.RalriNex.LinkComm
                     return true;
                 }
                 var sBaudRate = StrUtils.SplitOnce(sSettings, out sSettings, ',').Trim();
-                sSettings = sSettings.Trim();
+                sSettings = sSettings?.Trim();
                 Int32 baudRate;
                 if (!Int32.TryParse(sBaudRate, NumberStyles.None, CultureInfo.InvariantCulture, out baudRate) ||
                     baudRate < 9600 || baudRate > 256000)
@@ -121,7 +123,7 @@ namespace Telbetec.RalriNex.LinkComm
                     return true;
                 }
                 var sParity = StrUtils.SplitOnce(sSettings, out sSettings, ',').Trim().ToUpperInvariant();
-                sSettings = sSettings.Trim();
+                sSettings = sSettings?.Trim();
                 Parity paritySettings;
                 switch (sParity)
                 {
@@ -151,7 +153,7 @@ namespace Telbetec.RalriNex.LinkComm
                 }
 
                 var sDataBits = StrUtils.SplitOnce(sSettings, out sSettings, ',').Trim();
-                sSettings = sSettings.Trim();
+                sSettings = sSettings?.Trim();
                 int dataBits;
                 switch (sDataBits)
                 {
@@ -404,7 +406,13 @@ namespace Telbetec.RalriNex.LinkComm
             }
             try
             {
-                m_Port.Open();
+                try
+                {
+                    m_Port.Open();
+                }
+                catch (System.IO.IOException) when (Platform.CurrentPlatform.IsUnixBased && OpenWithoutSignals())
+                { // a pseudo-terminal refused DTR/RTS, opened without them; if that fails too, the first error stands
+                }
                 if (!m_Port.IsOpen)
                 {
                     this.Disconnect();
@@ -430,6 +438,33 @@ namespace Telbetec.RalriNex.LinkComm
                 ErrorMessage = e.Message;
                 return eGRetVal.PortInitalisationError;
             }
+        }
+
+        /// <summary>
+        /// Opens the port as Mono's <see cref="SerialPort.Open" /> does, but without setting the DTR and RTS signals,
+        /// which a pseudo-terminal (e.g. a socat link) refuses with "Inappropriate ioctl for device".
+        /// </summary>
+        /// <returns><c>true</c> if the port is open.</returns>
+        private bool OpenWithoutSignals()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+            var streamType = typeof(SerialPort).Assembly.GetType("System.IO.Ports.SerialPortStream", true);
+            var fd = (int)streamType.GetMethod("open_serial", flags).Invoke(null, new object[] { m_Port.PortName });
+            if (fd == -1)
+                return false;
+            if (!(bool)streamType.GetMethod("set_attributes", flags).Invoke(null,
+                new object[] { fd, m_Port.BaudRate, m_Port.Parity, m_Port.DataBits, m_Port.StopBits, m_Port.Handshake }))
+            {
+                streamType.GetMethod("close_serial", flags).Invoke(null, new object[] { fd });
+                return false;
+            }
+            var stream = FormatterServices.GetUninitializedObject(streamType);
+            streamType.GetField("fd", flags).SetValue(stream, fd);
+            streamType.GetField("read_timeout", flags).SetValue(stream, m_Port.ReadTimeout);
+            streamType.GetField("write_timeout", flags).SetValue(stream, m_Port.WriteTimeout);
+            typeof(SerialPort).GetField("stream", flags).SetValue(m_Port, stream);
+            typeof(SerialPort).GetField("is_open", flags).SetValue(m_Port, true);
+            return true;
         }
 
         /// <summary>
