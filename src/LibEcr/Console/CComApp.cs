@@ -41,14 +41,13 @@ namespace Telbetec.EvsafenApp
             using (CCommLib lib = new CCommLib())
             {
                 DataTableFileReceive file = null;
-                IDataTable tbl = null;
                 IDataSource src = null;
                 IDataDestination dst = null;
                 try
                 {
                     done = Prepare(lib, ref file);
                     if (done && file != null)
-                        done = OpenFile(file, out tbl, out src, out dst);
+                        done = OpenFile(file, out src, out dst);
                     if (done && m_Operation != "info")
                     {
                         m_Progress.StartFunction("Connect", null, true);
@@ -244,16 +243,16 @@ namespace Telbetec.EvsafenApp
             return true;
         }
 
-        private bool OpenFile(DataTableFileReceive f_File, out IDataTable f_Table, out IDataSource f_Source, out IDataDestination f_Destination)
+        private bool OpenFile(DataTableFileReceive f_File, out IDataSource f_Source, out IDataDestination f_Destination)
         {
             bool isSource = m_Operation == "write";
-            f_File.GetInterfaces(out f_Table, out f_Source, out f_Destination);
+            f_File.GetInterfaces(out IDataTable table, out f_Source, out f_Destination);
             if (isSource && f_Source == null)
                 return Failed(AppErrors.MissingDataSource, m_FileType);
             if (!f_File.SetFileName(m_FileName) && !(f_File is NulDataFile))
                 return Failed(isSource ? AppErrors.MissingDataSource : AppErrors.MissingDataDestination, null);
-            if (f_Table != null)
-                f_Table.SetDataMode(isSource);
+            if (table != null)
+                table.SetDataMode(isSource);
             return true;
         }
 
