@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml;
 using EcrStandIn;
 using Xunit;
 
@@ -53,9 +55,10 @@ namespace Telbetec.RalriNex.Tests
 			Assert.Equal("1\t1\tCola\t1.50\t1\t\r\n2\t2\tWater\t0.90\t1\t\r\n3\t3\tBread\t2.20\t0\t\r\n", File.ReadAllText(File_("plu.csv")));
 			Assert.StartsWith("RECORD_ID\tNUMBER\tNAME\tPRICE\tACTIVE\r\n1\t1\tCola\t1.50\t1\t\r\n", File.ReadAllText(File_("plu.csv_h")));
 			Assert.StartsWith("PLU\tNUMBER\tNAME\tPRICE\tACTIVE\n1\t1\tCola\t1.50\t1\t\n", File.ReadAllText(File_("plu.edf")));
-			string xml = File.ReadAllText(File_("plu.xml"));
-			Assert.StartsWith("<plu>", xml);
-			Assert.EndsWith("</plu>\r\n", xml);
+			var xml = new XmlDocument();
+			xml.Load(File_("plu.xml"));
+			Assert.Equal(new[] { "1 Cola 1.50 1", "2 Water 0.90 1", "3 Bread 2.20 0" }, xml.SelectNodes("/plu/plu").Cast<XmlElement>()
+				.Select(e => string.Join(" ", e.GetAttribute("number"), e.GetAttribute("name"), e.GetAttribute("price"), e.GetAttribute("active"))));
 			Assert.Equal("1\tCola\t1.50\t1\t\n2\tWater\t0.90\t1\t\n3\tBread\t2.20\t0\t\n", File.ReadAllText(File_("plu.raw")));
 			Assert.False(File.Exists(File_("plu.nul")));
 		}

@@ -260,7 +260,7 @@ namespace Telbetec.EvsafenApp
         {
             f_FileTable.OpenTable(m_TableName);
             m_Progress.StartFunction("OpenTable", m_TableName, true);
-            eGRetVal retVal = f_Lib.OpenTable(m_TableName);
+            eGRetVal retVal = f_Lib.OpenTable(m_FileType.Equals("xml", StringComparison.OrdinalIgnoreCase) ? m_TableName + ":xml" : m_TableName);
             if (!Check(f_Lib, retVal))
                 return Failed((retVal == eGRetVal.NotSupportedTable) ? AppErrors.TableNotSupported : AppErrors.ErrorOpeningTable, m_TableName);
             if (m_Operation == "read" && ((int)retVal & 0x10F0) == 0x1000)
