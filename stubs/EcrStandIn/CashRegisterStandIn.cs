@@ -35,12 +35,14 @@ namespace EcrStandIn
 			public readonly int MaxIndex;
 			public readonly SortedDictionary<int, string[]> Records = new SortedDictionary<int, string[]>();
 			public string[] Current;
+			public string[] Empty; // an unused or reset slot below the count: empty texts, zero numbers
 
 			public Table(int f_MaxIndex, params string[] f_Columns)
 			{
 				MaxIndex = f_MaxIndex;
 				Columns = f_Columns;
 				Current = f_Columns;
+				Empty = f_Columns.Select(name => "").ToArray();
 			}
 		}
 
@@ -65,11 +67,11 @@ namespace EcrStandIn
 		{
 			m_Type = f_Type;
 			m_Country = f_Country;
-			Table plu = new Table(1000, "NUMBER", "NAME", "PRICE", "ACTIVE");
+			Table plu = new Table(1000, "NUMBER", "NAME", "PRICE", "ACTIVE") { Empty = new[] { "0", "", "0", "0" } };
 			plu.Records[1] = new[] { "1", "Cola", "1.50", "1" };
 			plu.Records[2] = new[] { "2", "Water", "0.90", "1" };
 			plu.Records[3] = new[] { "3", "Bread", "2.20", "0" };
-			Table dept = new Table(99, "NAME", "VAT");
+			Table dept = new Table(99, "NAME", "VAT") { Empty = new[] { "", "0" } };
 			dept.Records[1] = new[] { "Food", "10" };
 			dept.Records[2] = new[] { "Drinks", "20" };
 			m_Tables["PLU"] = plu;
@@ -310,7 +312,11 @@ namespace EcrStandIn
 				case "GETREC":
 					if (!records.TryGetValue(index, out string[] stored))
 					{
-						return c_NoRecord;
+						if (records.Count == 0 || index > records.Keys.Max())
+						{
+							return c_NoRecord;
+						}
+						stored = f_Table.Empty;
 					}
 					return "0\t" + string.Join("\t", f_Table.Current.Select(name => stored[Array.IndexOf(f_Table.Columns, name)]));
 				case "SETREC":

@@ -102,6 +102,16 @@ namespace Telbetec.RalriNex.Tests
 			Assert.Null(m_Device.GetRecord("PLU", 2));
 			Assert.NotNull(m_Device.GetRecord("PLU", 3));
 			Assert.Equal(eGRetVal.AllOk, m_Lib.CloseTable());
+			Assert.Equal(eGRetVal.TableOpenReadOneWriteOne, m_Lib.OpenTable("PLU"));
+			Assert.Equal(eGRetVal.AllOk, m_Lib.GetHeader(out _));
+			Assert.Equal(eGRetVal.AllOk, m_Lib.GetFirstRecord(out string index, out string record));
+			Assert.Equal(eGRetVal.AllOk, m_Lib.GetNextRecord(out index, out record));
+			Assert.Equal(("2", "0\t\t0\t0\t"), (index, record));
+			Assert.Equal(eGRetVal.AllOk, m_Lib.GetNextRecord(out index, out record));
+			Assert.Equal(eGRetVal.AllOk, m_Lib.GetNextRecord(out index, out record));
+			Assert.Equal(("4", "7\tČaj\t1.2\t1\t"), (index, record));
+			Assert.Equal(eGRetVal.NoMoreDataToRead, m_Lib.GetNextRecord(out index, out record));
+			Assert.Equal(eGRetVal.AllOk, m_Lib.CloseTable());
 			Assert.Equal(eGRetVal.AllOk, m_Lib.ClearTable("PLU"));
 			Assert.Null(m_Device.GetRecord("PLU", 1));
 			Assert.Equal(eGRetVal.TableOpenReadOneWriteNone, m_Lib.OpenTable("DEPT"));
