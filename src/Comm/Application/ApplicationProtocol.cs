@@ -49,6 +49,7 @@ namespace Telbetec.RalriNex
 
         protected AutoResetEvent m_AbortEndCommEvent;
         protected int m_AbortTimeOut;
+        private readonly object m_AbortEventLock = new object();
 
         private IAppCallLog m_AppCallLog;
         protected readonly FunctionLevel m_FunctionLevel;
@@ -832,18 +833,29 @@ namespace Telbetec.RalriNex
             {
                 if (f_WaitForAbort)
                 {
-                    if (m_AbortEndCommEvent == null)
+                    AutoResetEvent oAbortEvent;
+                    lock (m_AbortEventLock)
                     {
-                        m_AbortEndCommEvent = new AutoResetEvent(false);
-                    }
-                    else
-                    {
-                        m_AbortEndCommEvent.Reset();
+                        if (m_AbortEndCommEvent == null)
+                        {
+                            m_AbortEndCommEvent = new AutoResetEvent(false);
+                        }
+                        else
+                        {
+                            m_AbortEndCommEvent.Reset();
+                        }
+                        oAbortEvent = m_AbortEndCommEvent;
                     }
 
-                    bool bCarryOnFunction = !m_AbortEndCommEvent.WaitOne(m_AbortTimeOut, false);
-                    m_AbortEndCommEvent.Close();
-                    m_AbortEndCommEvent = null;
+                    bool bCarryOnFunction = !oAbortEvent.WaitOne(m_AbortTimeOut, false);
+                    lock (m_AbortEventLock)
+                    {
+                        oAbortEvent.Close();
+                        if (m_AbortEndCommEvent == oAbortEvent)
+                        {
+                            m_AbortEndCommEvent = null;
+                        }
+                    }
 
                     return bCarryOnFunction;
                 }
@@ -860,9 +872,12 @@ namespace Telbetec.RalriNex
         protected virtual void EndCommunication()
         {
             m_CommunicationState &= ~AppCommStates.Communication;
-            if (m_AbortEndCommEvent != null)
+            lock (m_AbortEventLock)
             {
-                m_AbortEndCommEvent.Set();
+                if (m_AbortEndCommEvent != null)
+                {
+                    m_AbortEndCommEvent.Set();
+                }
             }
         }
 
