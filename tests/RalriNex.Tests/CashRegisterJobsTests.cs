@@ -111,7 +111,10 @@ namespace Telbetec.RalriNex.Tests
 			Assert.Equal(eGRetVal.AllOk, m_Lib.GetNextRecord(out index, out record));
 			Assert.Equal(("4", "7\tČaj\t1.2\t1\t"), (index, record));
 			Assert.Equal(eGRetVal.NoMoreDataToRead, m_Lib.GetNextRecord(out index, out record));
+			Assert.Equal(eGRetVal.CommandAccepted, m_Lib.ClearRecords("0", "3", eClearRecord.StandardMode));
 			Assert.Equal(eGRetVal.AllOk, m_Lib.CloseTable());
+			Assert.Null(m_Device.GetRecord("PLU", 3));
+			Assert.NotNull(m_Device.GetRecord("PLU", 4));
 			Assert.Equal(eGRetVal.AllOk, m_Lib.ClearTable("PLU"));
 			Assert.Null(m_Device.GetRecord("PLU", 1));
 			Assert.Equal(eGRetVal.TableOpenReadOneWriteNone, m_Lib.OpenTable("DEPT"));

@@ -163,7 +163,7 @@ namespace Telbetec.RalriNex
         /// </returns>
         public override eGRetVal Connect(string f_Name, string f_Password)
         {
-            EnterFunction(FunctionLevel.External, nameof(Connect), new string[] { f_Name, f_Password });
+            EnterFunction(FunctionLevel.External, nameof(Connect), new string[] { f_Name, f_Password == null ? null : "*****" });
 
             if (m_Link == null)
             {
@@ -634,7 +634,7 @@ namespace Telbetec.RalriNex
                 }
                 if (putMarks)
                 {
-                    retValue.Append('"').Append(response).Append('"');
+                    retValue.Append('"').Append(response?.Replace("\\", "\\\\").Replace("\"", "\\\"")).Append('"');
                 }
                 else
                 {
@@ -784,6 +784,7 @@ namespace Telbetec.RalriNex
                 {
                     return LeaveFunction(FunctionLevel.External, eGRetVal.UnknownVariable);
                 }
+                Result = eGRetVal.AllOk;
             }
             return LeaveFunction(FunctionLevel.External, Result, f_Value);
         }
@@ -1099,6 +1100,7 @@ namespace Telbetec.RalriNex
 
             _ = m_TableInfo.GetTableProperty("RO", out int readOnly, GetMaxRecorClass);
             m_IsTableReadOnly = readOnly > 0;
+            myTimeOut = new MyTimeOutCfg(m_TableInfo, GetMaxRecorClass, myTimeOut);
 
             result = m_HeaderData.OpenTable(m_TableInfo, openHeader);
             if (result != eGRetVal.AllOk)
@@ -1118,8 +1120,6 @@ namespace Telbetec.RalriNex
             {
                 return LeaveFunction(FunctionLevel.External, eGRetVal.ConfigFileVersionError_DataMismatch);
             }
-
-            myTimeOut = new MyTimeOutCfg(m_TableInfo, GetMaxRecorClass, myTimeOut);
 
             return LeaveFunction(FunctionLevel.External, (m_IsTableReadOnly) ? eGRetVal.TableOpenReadOneWriteNone : eGRetVal.TableOpenReadOneWriteOne);
         }
@@ -1279,6 +1279,7 @@ namespace Telbetec.RalriNex
             Result = FlushRecords(true);
 
             // close
+            m_RecordsToClear = null;
             m_CurrentDataTable = null;
 
             if (m_TableInfo != null)
@@ -1379,6 +1380,14 @@ namespace Telbetec.RalriNex
             if (commandValue != "RECONNECT")
             {
                 Result = SendReceivePacket(commandValue, null, out string rcvCommandData, iFlushTime);
+                if (Result == eGRetVal.AllOk)
+                {
+                    Result = SplitDecodeErrorNumber(ref rcvCommandData, commandValue);
+                }
+                if (Result == eGRetVal.AllOk)
+                {
+                    m_bChangedTable = false;
+                }
                 return LeaveFunction(FunctionLevel.External, Result);
             }
             else
@@ -1825,7 +1834,7 @@ namespace Telbetec.RalriNex
                     m_RecordsToClear = new bool[GetMaxRecordID()];
                 }
 
-                for (LowerEntrie--; LowerEntrie < UpperEntrie; LowerEntrie++)
+                for (LowerEntrie = Math.Max(LowerEntrie - 1, 0); LowerEntrie < UpperEntrie; LowerEntrie++)
                 {
                     m_RecordsToClear[LowerEntrie] = true;
                 }
@@ -3644,6 +3653,13 @@ namespace Telbetec.RalriNex
                 return LeaveFunction(FunctionLevel.External, false, eGRetVal.ReportNotSupported);
             }
 
+            string sField = sFile.ToUpper();
+            Result = m_TableInfo.GetTableProperty(sField, out sFile);
+            if (Result == eGRetVal.UnknownVariable)
+            {
+                sFile = sField;
+            }
+
             Result = m_TableInfo.GetTableValueCfg(sFile, out sCfgValue, out _);
             if (Result != eGRetVal.AllOk)
             {
@@ -3818,10 +3834,14 @@ namespace Telbetec.RalriNex
                 if (string.IsNullOrEmpty(rcvStr))
                 {
                     Result = eGRetVal.IncorrectEcrReply;
+                    bTryAgain = true;
+                    iRecords = 0;
                 }
                 else if (HexNum.HexToDec(rcvStr[0]) < 0)
                 {
                     Result = eGRetVal.IncorrectEcrReply;
+                    bTryAgain = true;
+                    iRecords = 0;
                 }
                 else
                 {
