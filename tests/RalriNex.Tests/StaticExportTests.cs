@@ -73,6 +73,7 @@ namespace Telbetec.RalriNex.Tests
 			Assert.Equal(m_Port, exact.ToString());
 			Assert.Equal(eGRetVal.InvalidBufferSize, StaticExport.GetConfigValueA("port", small));
 			Assert.Equal(m_Port.Substring(0, m_Port.Length - 1), small.ToString());
+			Assert.Equal(eGRetVal.InvalidBufferSize, StaticExport.GetConfigValueA("port", new StringBuilder(m_Port.Length - 1)));
 			Assert.Equal(eGRetVal.InvalidBufferSize, StaticExport.GetCashRegisterNameA(1, out eCashRegisterUID uid, null));
 			Assert.Equal(eCashRegisterUID.NotSupported, uid);
 			Assert.Equal(eGRetVal.InvalidParameter, StaticExport.GetFirstRecordA(Buffer(8), null));

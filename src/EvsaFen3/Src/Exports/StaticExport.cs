@@ -20,12 +20,12 @@ namespace Telbetec.RalriNex.PublicInterface
 		{
 			outputString.Length = 0;
 			if (string.IsNullOrEmpty(value)) return;
-			if (outputString.MaxCapacity >= value.Length)
+			if (outputString.Capacity >= value.Length)
 			{
 				outputString.Append(value);
 				return;
 			}
-			outputString.Append(value, 0, outputString.MaxCapacity);
+			outputString.Append(value, 0, outputString.Capacity);
 			if (returnValue != eGRetVal.AllOk) return;
 			returnValue = eGRetVal.InvalidBufferSize;
 		}
