@@ -651,6 +651,10 @@ namespace Telbetec.RalriNex
             }
             string[] strHeader;
             SplitUserInput(f_Header.ToLower(), out strHeader, true);
+            if (strHeader == null)
+            {
+                strHeader = new string[0];
+            }
             if (m_Items == null)
             {
                 return new string(m_UserItemSeparator, strHeader.Length);
@@ -1433,7 +1437,7 @@ namespace Telbetec.RalriNex
                 if (itm.IsFixed)
                    nAllCount--;
             }
-            if (nAllCount > f_nMaxCount)
+            if (nAllCount < f_nMaxCount)
                 f_nMaxCount = nAllCount;
 
             int nItemCounter = 0;
