@@ -638,8 +638,19 @@ namespace Telbetec.RalriNex
                     }
                     if (m_Port.IsOpen)
                     {
-                        AddDataToLinkPacket();
-                        CheckLinkPacket();
+                        try
+                        {
+                            AddDataToLinkPacket();
+                            CheckLinkPacket();
+                        }
+                        catch (ThreadAbortException)
+                        {
+                            throw;
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorMessage = ex.Message;
+                        }
                     }
                 }
             }
