@@ -411,6 +411,7 @@ namespace Telbetec.RalriNex
                 {
                     return LeaveFunction(eFunctionLevel.External, eGRetVal.UnknownVariable);
                 }
+                retval = eGRetVal.AllOk;
             }
             return LeaveFunction(eFunctionLevel.External, retval, f_Value);
         }
@@ -584,6 +585,7 @@ namespace Telbetec.RalriNex
             GetMaxRecorClass.ClearMaxId();    //pouze pri OpenTable, protoze muze byt nadalej ReadOnly
             m_TableInfo.GetTableProperty("RO", out f_PrefixIdLen, GetMaxRecorClass); // used as boolean
             m_IsTableReadOnly = (f_PrefixIdLen > 0);
+            myTimeOut = new MyTimeOutCfg(m_TableInfo, GetMaxRecorClass, myTimeOut);
             f_Result = m_HeaderData.OpenTable(m_TableInfo, f_CfgIdentFile);
             if (f_Result != eGRetVal.AllOk)
             {
@@ -601,7 +603,6 @@ namespace Telbetec.RalriNex
             {
                 return LeaveFunction(eFunctionLevel.External, eGRetVal.ConfigFileVersionError_DataMismatch);
             }
-            myTimeOut = new MyTimeOutCfg(m_TableInfo, GetMaxRecorClass, myTimeOut);
             if (m_IsTableReadOnly)
             {
                 return LeaveFunction(eFunctionLevel.External, eGRetVal.TableOpenReadOneWriteNone);
@@ -676,6 +677,7 @@ namespace Telbetec.RalriNex
                 return LeaveFunction(eFunctionLevel.External, f_Result);
             }
             f_Result = FlushRecords(true);
+            m_RecordsToClear = null;
             m_CurrentDataTable = null;
             if (m_TableInfo != null)
             {
@@ -766,6 +768,14 @@ namespace Telbetec.RalriNex
             if (sFlushCommand != "RECONNECT")
             {
                 nResult = SendReceivePacket(sFlushCommand, null, out rpck, nTimeOut);
+                if (nResult == eGRetVal.AllOk)
+                {
+                    nResult = SplitDecodeErrorNumber(ref rpck, sFlushCommand);
+                }
+                if (nResult == eGRetVal.AllOk)
+                {
+                    m_bChangedTable = false;
+                }
                 return LeaveFunction(eFunctionLevel.External, nResult);
             }
 
@@ -1090,7 +1100,7 @@ namespace Telbetec.RalriNex
                 {
                     m_RecordsToClear = new bool[f_MaxRecorId];
                 }
-                f_LowerNumber--;
+                f_LowerNumber = Math.Max(f_LowerNumber - 1, 0);
                 while (f_LowerNumber < f_UpperNumber)
                 {
                     m_RecordsToClear[f_LowerNumber++] = true;
@@ -2612,6 +2622,12 @@ namespace Telbetec.RalriNex
             {
                 return LeaveFunction(eFunctionLevel.External, false, eGRetVal.ReportNotSupported);
             }
+            string f_ReportUpKey = f_ReportKey.ToUpper();
+            f_Result = m_TableInfo.GetTableProperty(f_ReportUpKey, out f_ReportKey);
+            if (f_Result == eGRetVal.UnknownVariable)
+            {
+                f_ReportKey = f_ReportUpKey;
+            }
             string f_ReportCfg;
             eDataTypes f_DataType;
             f_Result = m_TableInfo.GetTableValueCfg(f_ReportKey, out f_ReportCfg, out f_DataType);
@@ -2770,6 +2786,8 @@ namespace Telbetec.RalriNex
                 if (String.IsNullOrEmpty(f_Response) || CHexNum.HexToDec(f_Response[0]) < 0)
                 {
                     f_Result = eGRetVal.IncorrectEcrReply;
+                    f_DeleteFile = true;
+                    f_LineCount = 0;
                 }
                 else
                 {
