@@ -222,6 +222,7 @@ namespace Telbetec.RalriNex
 		{
             if (string.IsNullOrEmpty(f_InterfaceString))
             {
+				if (m_Items == null) return eGRetVal.InvalidCallOrder;
 				if (m_Items.Length != 1) return eGRetVal.InvalidInputZeroData;
 				if (m_DisableTransformation)
 				{
@@ -458,6 +459,7 @@ namespace Telbetec.RalriNex
 			}
 			string[] headerArray;
 			SplitUserInput(f_Header.ToLower(), out headerArray, true);
+			if (headerArray == null) headerArray = new string[0];
 
 			if (m_Items == null)
 			{
