@@ -9,6 +9,8 @@ namespace Telbetec.Utils.Async
 		protected static readonly ThreadExceptionEventArgs noExcept = new ThreadExceptionEventArgs(null);
 
 		protected IAsyncResult asRes;
+		readonly object pendingLock = new object();
+		int pendingLength;
 		protected readonly object Client;
 		readonly Stream stream;
 		public readonly byte[] Buffer;
@@ -68,6 +70,14 @@ namespace Telbetec.Utils.Async
 			this.asRes = null;
 			if (length > 0)
 			{
+				lock (this.pendingLock)
+				{
+					if (this.dataReceived == null)
+					{
+						this.pendingLength = length;
+						return;
+					}
+				}
 				if (this.dataReceived != null)
 				{
 					var e = new AsyncDataReadEventArgs(Stream, this.Buffer.GetPart(0, length), false);
@@ -86,7 +96,19 @@ namespace Telbetec.Utils.Async
 		/// <summary>Occurs when [data received].</summary>
 		public event AsyncDataReadEventHandler DataReceived
 		{
-			add { this.dataReceived += value; } remove { this.dataReceived -= value; }
+			add
+			{
+				int pending;
+				lock (this.pendingLock)
+				{
+					this.dataReceived += value;
+					pending = this.pendingLength;
+					this.pendingLength = 0;
+				}
+				if (pending > 0)
+					this.OnDataReceived(pending);
+			}
+			remove { this.dataReceived -= value; }
 		}
 
 		public event ThreadExceptionEventHandler ConnectionLost
