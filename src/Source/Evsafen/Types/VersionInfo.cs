@@ -235,8 +235,6 @@ namespace Telbetec.Utils
 		/// <param name="levelSeparator">The level separator.</param>
 		public string ToString(string levelSeparator)
 		{
-			if (Parent == null)
-				return FullStr;
 			return ToString(-1, levelSeparator);
 		}
 
