@@ -197,7 +197,7 @@ namespace Telbetec.Utils
         public static byte XorToByte(this byte[] data, int start, int length)
         {
             byte xorByte = 0;
-            for (int i = start; i < length; i++) { xorByte ^= data[i]; }
+            for (int i = start; i < start + length; i++) { xorByte ^= data[i]; }
             return xorByte;
         }
         public static int SumValues(this byte[] data)
@@ -207,7 +207,7 @@ namespace Telbetec.Utils
         public static int SumValues(this byte[] data, int start, int length)
         {
             byte sum = 0;
-            for (int i = start; i < length; i++) { sum += data[i]; }
+            for (int i = start; i < start + length; i++) { sum += data[i]; }
             return sum;
         }
     }
