@@ -47,7 +47,7 @@ namespace Telbetec.Utils
             if (s_FileListArray == null)
             {
                 eGRetVal l_Ret = OpenConfigFile();
-                if (l_Ret != eGRetVal.AllOk) return l_Ret;
+                if (l_Ret != eGRetVal.AllOk) { s_FileListArray = null; return l_Ret; }
             }
 
 
