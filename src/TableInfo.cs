@@ -83,6 +83,8 @@ namespace Telbetec.RalriNex {
             if (m_ConfigFile.ReadWholeArray(out m_TableInfo)) {
                 if (m_TableInfo?.Length == 1) {
                     if (String.IsNullOrEmpty(m_TableInfo[0]?.Trim())) {
+                        m_TableInfo = null;
+                        CurrentDataFileName = null;
                         return eGRetVal.NotSupportedTable;
                     }
                 }
@@ -558,7 +560,8 @@ namespace Telbetec.RalriNex {
                     try {
                         bool moreThanOp = cond.IndexOf(MoreThanOp) >= 0;//>
                         bool lessThanOp = cond.IndexOf(LessThanOp) >= 0;//<
-                        var condParams = cond.Split(new[] { LessThanOp, MoreThanOp, '=' });
+                        bool orEqualOp = cond.IndexOf('=') >= 0;//=
+                        var condParams = cond.Split(new[] { LessThanOp, MoreThanOp, '=' }, StringSplitOptions.RemoveEmptyEntries);
                         if (condParams.Length != 2) {
                             continue;
                         }
@@ -579,9 +582,9 @@ namespace Telbetec.RalriNex {
                         }
                         bool oneResult;
                         if (moreThanOp) {
-                            oneResult = par1 > par2;
+                            oneResult = orEqualOp ? par1 >= par2 : par1 > par2;
                         } else if (lessThanOp) {
-                            oneResult = par1 < par2;
+                            oneResult = orEqualOp ? par1 <= par2 : par1 < par2;
                         } else {
                             oneResult = par1 == par2;
                         }
