@@ -111,6 +111,8 @@ namespace Telbetec.RalriNex
                 {
                     if (string.IsNullOrEmpty(m_TableInfo[0]?.Trim()))
                     {
+                        m_TableInfo = null;
+                        CurrentDataFileName = null;
                         return eGRetVal.NotSupportedTable;
                     }
                 }
@@ -700,7 +702,8 @@ namespace Telbetec.RalriNex
                     {
                         bool reqg = check1.Contains(">");
                         bool reql = check1.Contains("<");
-                        string[] valStr = check1.Split('<', '>', '=');
+                        bool reqe = check1.Contains("=");
+                        string[] valStr = check1.Split(new[] { '<', '>', '=' }, StringSplitOptions.RemoveEmptyEntries);
                         if (valStr.Length != 2)
                         {
                             continue;
@@ -734,13 +737,13 @@ namespace Telbetec.RalriNex
                         bool add;
                         if (reqg)
                         {
-                            add = (ref1 > ref2);
+                            add = reqe ? (ref1 >= ref2) : (ref1 > ref2);
                         }
                         else
                         {
                             if (reql)
                             {
-                                add = (ref1 < ref2);
+                                add = reqe ? (ref1 <= ref2) : (ref1 < ref2);
                             }
                             else
                             {
