@@ -40,10 +40,10 @@ namespace Telbetec.Utils
 				cnt = queue.Count - idx;
 
 			T[] dstQue = new T[cnt];
-			for (int i = idx; i < queue.Count && i < (idx + cnt); i++)
+			T[] items = queue.ToArray();
+			for (int i = idx; i < items.Length && i < (idx + cnt); i++)
 			{
-				dstQue[i - idx] = queue.Dequeue();
-				queue.Enqueue(dstQue[i - idx]);
+				dstQue[i - idx] = items[i];
 			}
 
 			return dstQue;
