@@ -284,6 +284,14 @@ namespace Telbetec.RalriNex
 			catch {
 				return LeaveFunction( eGRetVal.InvalidInputDataType );
 			}
+			if( m_AppProtocol != null ) {
+				/* Close all pending communication channels of the previous ECR protocol */
+				m_AppProtocol.Abort();
+				m_AppProtocol.CloseTable();
+				m_AppProtocol.Disconnect();
+				m_AppProtocol.Dispose();
+				m_AppProtocol = null;
+			}
 			eGRetVal retVal = m_CashRegister.GenerateAppProtocol( ecrID, protocol, out m_AppProtocol );
 			return LeaveFunction( retVal );
 		}
@@ -382,7 +390,7 @@ namespace Telbetec.RalriNex
 		/// </param>
 		/// <returns>Operation execution status</returns>
 		public eGRetVal Connect( string f_Name, string f_Password ) {
-			EnterFunction( "Connect", f_Name, f_Password );
+			EnterFunction( "Connect", f_Name );
 			if( m_AppProtocol == null ) {
 				return LeaveFunction( eGRetVal.EcrNotInitialised );
 			}
