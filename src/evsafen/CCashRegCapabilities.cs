@@ -72,7 +72,7 @@ namespace Telbetec.RalriNex
         /// <returns>AllOk or error</returns>
         public eGRetVal OpenCashRegisterDefinition(string f_DefinitionFileName, IDeviceInfo f_DeviceInfo)
         {
-            string lDefName = f_DeviceInfo.FamilyType + "\\" + f_DefinitionFileName;
+            string lDefName = f_DeviceInfo?.FamilyType + "\\" + f_DefinitionFileName;
             eGRetVal lRetVal = OpenDefinitionFile(lDefName);
             if (lRetVal != eGRetVal.AllOk || f_DeviceInfo == null)
                 return lRetVal;
