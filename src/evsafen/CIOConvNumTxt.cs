@@ -252,7 +252,7 @@ namespace Telbetec.RalriNex
                 switch (m_ID_Err)
                 {
                     case eConvErrLevel.Error:
-                        f_Number = f_ErrorValue;
+                        lRetVal = eGRetVal.IntValueOutOfRange;
                         break;
 
                     case eConvErrLevel.Warning:
@@ -369,7 +369,7 @@ namespace Telbetec.RalriNex
             else
                 lResult[l_Pos] = f_DecimalSeparator;
 
-            while (l_Pos > 3)
+            while (l_Pos > (f_InternalNumber[0] == '-' ? 4 : 3))
             {
                 l_Pos -= 3;
                 lResult.Insert(l_Pos, f_ThousandSeparator);
@@ -459,6 +459,9 @@ namespace Telbetec.RalriNex
             f_Number = 0;
             if (string.IsNullOrEmpty(f_StrNum))
                 return eGRetVal.InvalidInputZeroData;
+            bool lNegative = f_StrNum[0] == '-';
+            if (lNegative)
+                f_StrNum = f_StrNum.Substring(1);
 
             eGRetVal lRetVal;
             string[] l_Parts = f_StrNum.Split('.');
@@ -486,10 +489,12 @@ namespace Telbetec.RalriNex
             try
             {
                 f_Number = decimal.Parse(l_Parts[0]);
+                if (lNegative)
+                    f_Number = -f_Number;
                 if (l_Parts.Length == 1)
                     return eGRetVal.AllOk;
 
-                decimal lValue = 0.1M;
+                decimal lValue = lNegative ? -0.1M : 0.1M;
                 for (int i = 0; i < l_Parts[1].Length; i++)
                 {
                     byte l_Part = (byte)(l_Parts[1][i] - (byte)'0');
