@@ -29,7 +29,7 @@ namespace Telbetec.RalriNex
             if (CTableInfo.SplitDataCfg(f_CfgString, "Len", out m_InternalLength) != eGRetVal.AllOk)
                 m_InternalLength = 8;
             m_EcrDateSeparator = (char)0;
-            if (CTableInfo.SplitDataCfg(f_CfgString, "Sep", out f_StringSeparator) != eGRetVal.AllOk)
+            if (CTableInfo.SplitDataCfg(f_CfgString, "Sep", out f_StringSeparator) == eGRetVal.AllOk)
             {
                 if (f_StringSeparator != null && f_StringSeparator.Length == 1)
                     m_EcrDateSeparator = f_StringSeparator[0];
@@ -309,7 +309,7 @@ namespace Telbetec.RalriNex
         public override string GetDataForEcr()
         {
             string EcrDate;
-            if (m_InternalLength == 6)
+            if (m_InternalLength == 6 && m_DataValue != null)
                 EcrDate = FixDate(m_DataValue.Remove(4, 2), false);
             else
                 EcrDate = FixDate(m_DataValue, false);
@@ -664,7 +664,7 @@ namespace Telbetec.RalriNex
                     string[] KeyDef = f_KeyDefinition.Split(':');
                     KeyName = KeyDef[0];
                     FirstKeyCode = int.Parse(KeyDef[1]);
-                    int KeyCount = int.Parse(KeyDef[2]);
+                    int KeyCount = KeyDef.Length > 2 ? int.Parse(KeyDef[2]) : 1;
                     if (KeyDef.Length > 3)
                         FirstKeyNumber = int.Parse(KeyDef[3]);
                     else
