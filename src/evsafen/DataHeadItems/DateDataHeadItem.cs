@@ -38,7 +38,7 @@ namespace Telbetec.RalriNex
                 m_InternalLength = 8;
             }
             m_EcrDateSeparator = '\0';
-            if (TableInfo.SplitDataCfg(f_CfgString, "Sep", out f_StringSeparator) != eGRetVal.AllOk &&
+            if (TableInfo.SplitDataCfg(f_CfgString, "Sep", out f_StringSeparator) == eGRetVal.AllOk &&
                 f_StringSeparator?.Length == 1)
             {
                 m_EcrDateSeparator = f_StringSeparator[0];
@@ -319,7 +319,7 @@ namespace Telbetec.RalriNex
         public override string GetDataForEcr()
         {
             String f_Date;
-            if (m_InternalLength == 6) f_Date = FixDate(m_DataValue.Remove(4, 2), false); // if asked = 6 the century must be removed
+            if (m_InternalLength == 6 && m_DataValue?.Length >= 6) f_Date = FixDate(m_DataValue.Remove(4, 2), false); // if asked = 6 the century must be removed
             else f_Date = FixDate(m_DataValue, false);
             return AddDateSeparator(f_Date, m_EcrDateSeparator);
         }
