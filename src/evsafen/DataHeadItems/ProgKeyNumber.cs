@@ -211,7 +211,7 @@ namespace Telbetec.RalriNex
 
                     KeyName = f_KeyParam[0];
                     FirstKeyCode = Int32.Parse(f_KeyParam[1]);
-                    int f_Range = Int32.Parse(f_KeyParam[2]); ;
+                    int f_Range = f_KeyParam.Length > 2 ? Int32.Parse(f_KeyParam[2]) : 1;
                     if (f_KeyParam.Length > 3)
                     {
                         FirstKeyNumber = Int32.Parse(f_KeyParam[1]);
