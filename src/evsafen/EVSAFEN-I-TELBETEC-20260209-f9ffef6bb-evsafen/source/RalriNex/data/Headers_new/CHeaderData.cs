@@ -249,6 +249,9 @@ namespace Telbetec.RalriNex {
 		public eGRetVal SetDataFromUser(string f_InterfaceString) {
 			//--------------------------------------------------------
 			if (f_InterfaceString == null || f_InterfaceString == "") {
+				if (m_Items == null) {
+					return eGRetVal.InvalidCallOrder;
+				}
 				if (m_Items.Length != 1) {
 					return eGRetVal.InvalidInputZeroData;
 				}
@@ -319,6 +322,9 @@ namespace Telbetec.RalriNex {
 			if (f_InterfaceString == null || f_InterfaceString == "") {
 				if (f_MinCount > 0) {
 					return eGRetVal.InvalidInputZeroData;
+				}
+				if (m_Items == null || m_Items.Length == 0) {
+					return eGRetVal.AllOk;
 				}
 				//***
 				if (m_DisableTransformation) {
