@@ -176,7 +176,7 @@ namespace Telbetec.RalriNex
                 else return eGRetVal.AllOk;
 
                 switch (m_ID_Err)
-                {   case ConvErrLevel.Error: f_Number = f_ErrorValue; break;
+                {   case ConvErrLevel.Error: retVal = eGRetVal.IntValueOutOfRange; break;
                     case ConvErrLevel.Warning: retVal = eGRetVal.IntValueOutOfRangeWarning; break;
                     case ConvErrLevel.None: retVal = eGRetVal.AllOk; break;
                 }
@@ -309,6 +309,8 @@ namespace Telbetec.RalriNex
         public static eGRetVal IntStrToDecNum(string f_StrNum, out decimal f_Number)
         {   f_Number = default;
             if (string.IsNullOrEmpty(f_StrNum)) return eGRetVal.InvalidInputZeroData;
+            bool negative = f_StrNum[0] == '-';
+            if (negative) f_StrNum = f_StrNum.Substring(1);
 
             var subStrs = f_StrNum.Split(new char[] { '.' });
             switch (subStrs.Length)
@@ -327,8 +329,9 @@ namespace Telbetec.RalriNex
             }
             try
             {   f_Number = decimal.Parse(subStrs[0]);
+                if (negative) f_Number = -f_Number;
                 if (subStrs.Length == 1) return eGRetVal.AllOk;
-                var decMul = new decimal(1, 0, 0, false, 1);
+                var decMul = new decimal(1, 0, 0, negative, 1);
                 for (int i = 0; i < subStrs[1].Length; i++)
                 {   byte insert = (byte)(subStrs[1][i] - '0');
                     f_Number += insert * decMul;
