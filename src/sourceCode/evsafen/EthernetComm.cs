@@ -154,7 +154,7 @@ namespace Telbetec.RalriNex.LinkComm
             }
             else if (int.TryParse(sPort, out portNum))
             {
-                valid = portNum > 0 && portNum < 65536;
+                valid = valid && portNum > 0 && portNum < 65536;
             }
             else
             {
