@@ -257,8 +257,19 @@ namespace Telbetec.RalriNex.LinkComm
                     else Thread.Sleep(m_RefreshTime);
                     if (this.IsPortOpen)
                     {
-                        if (this.ReadData() > 0)
-                            CheckLinkPacket();
+                        try
+                        {
+                            if (this.ReadData() > 0)
+                                CheckLinkPacket();
+                        }
+                        catch (ThreadAbortException)
+                        {
+                            throw;
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorMessage = ex.Message;
+                        }
                     }
                 }
             }
@@ -326,9 +337,9 @@ namespace Telbetec.RalriNex.LinkComm
                 {
                     if (response != eGRetVal.TimeOut)
                     {
+                        this.SetDataReceived();
                         Thread.Sleep(m_RefreshTime * 3);
-                        if (this.ReadData() > 0)
-                            this.CheckLinkPacket();
+                        this.CheckLinkPacket();
                     }
                     if (m_ReadBuffer == null)
                     {
@@ -404,8 +415,8 @@ namespace Telbetec.RalriNex.LinkComm
                 return eGRetVal.ConnectionLost;
             }
             m_LinkState |= LinkCommStates.WaitForResponse;
-            if (this.ReadData() > 0)
-                CheckLinkPacket();
+            this.SetDataReceived();
+            CheckLinkPacket();
             eGRetVal response = eGRetVal.AllOk;
 
             if ((m_LinkState & LinkCommStates.LinkPacketComplete) != LinkCommStates.LinkPacketComplete)
