@@ -101,7 +101,7 @@ namespace Telbetec.RalriNex.LinkComm
 
             try
             {
-                sSettings = sSettings.Trim();
+                sSettings = sSettings?.Trim();
                 if (String.IsNullOrEmpty(sSettings))
                 {
                     portClass = new SerialPort(sPortName, 38400);
