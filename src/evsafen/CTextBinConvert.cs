@@ -122,10 +122,21 @@ namespace Telbetec.RalriNex
 			try
 			{
 				f_Output = m_SystemEncoding.GetBytes(f_Input);
-                for (int i = 0; i < f_Output.Length; i++)
+                int pos = 0;
+                for (int i = 0; i < f_Input.Length && pos < f_Output.Length; i++)
                 {
-                    if (f_Output[i] == '?' && f_Input[i] != '?')
-                        f_Output[i] = (byte)m_InvalidCharacter;
+                    int charLen = (char.IsHighSurrogate(f_Input[i]) && i + 1 < f_Input.Length && char.IsLowSurrogate(f_Input[i + 1])) ? 2 : 1;
+                    int byteLen = m_SystemEncoding.GetByteCount(f_Input.ToCharArray(i, charLen));
+                    if (f_Output[pos] == '?' && f_Input[i] != '?')
+                    {
+                        for (int j = pos; j < pos + byteLen && j < f_Output.Length; j++)
+                        {
+                            if (f_Output[j] == '?')
+                                f_Output[j] = (byte)m_InvalidCharacter;
+                        }
+                    }
+                    pos += byteLen;
+                    i += charLen - 1;
                 }
 
                 return eGRetVal.AllOk;
