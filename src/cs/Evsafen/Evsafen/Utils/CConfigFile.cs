@@ -43,7 +43,10 @@ namespace Telbetec.Utils
 				// this IF has to be here because OpenConfigFile() calls OpenFile() too (id="#") and s_FileListArray has to be initializeted
 				eGRetVal Status = OpenConfigFile();
 				if ( Status != eGRetVal.AllOk )
+				{
+					s_FileListArray = null;
 					return Status;
+				}
 			}
 
 			try
