@@ -74,6 +74,7 @@ namespace Telbetec.RalriNex
         /// Is used only in communication state (if must wait to end of communication).
         /// </summary>
         protected AutoResetEvent m_AbortEndCommEvent;
+        private readonly object m_AbortEventLock = new object();
 
         /// <summary>
         /// Timeout for waiting of end of communucation (when abort).
@@ -1038,17 +1039,28 @@ namespace Telbetec.RalriNex
             {
                 if (f_WaitForAbort)
                 {
-                    if (m_AbortEndCommEvent != null)
+                    AutoResetEvent oAbortEvent;
+                    lock (m_AbortEventLock)
                     {
-                        m_AbortEndCommEvent.Reset();
+                        if (m_AbortEndCommEvent != null)
+                        {
+                            m_AbortEndCommEvent.Reset();
+                        }
+                        else
+                        {
+                            m_AbortEndCommEvent = new AutoResetEvent(false);
+                        }
+                        oAbortEvent = m_AbortEndCommEvent;
                     }
-                    else
+                    bool ret = !oAbortEvent.WaitOne(m_AbortTimeOut, false);
+                    lock (m_AbortEventLock)
                     {
-                        m_AbortEndCommEvent = new AutoResetEvent(false);
+                        oAbortEvent.Close();
+                        if (m_AbortEndCommEvent == oAbortEvent)
+                        {
+                            m_AbortEndCommEvent = null;
+                        }
                     }
-                    bool ret = !m_AbortEndCommEvent.WaitOne(m_AbortTimeOut, false);
-                    m_AbortEndCommEvent.Close();
-                    m_AbortEndCommEvent = null;
                     return ret;
                 }
                 else
@@ -1073,9 +1085,12 @@ namespace Telbetec.RalriNex
         protected virtual void EndCommunication()
         {
             m_CommunicationState &= ~eAppCommStates.Communication;
-            if (m_AbortEndCommEvent != null)
+            lock (m_AbortEventLock)
             {
-                m_AbortEndCommEvent.Set();
+                if (m_AbortEndCommEvent != null)
+                {
+                    m_AbortEndCommEvent.Set();
+                }
             }
         }
 
