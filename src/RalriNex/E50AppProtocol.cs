@@ -416,7 +416,7 @@ namespace Telbetec.RalriNex
             {
                 get
                 {
-                    return "Ver: " + ((object)ProtocolVersion).ToString() + FiscalTypeString;
+                    return "Ver: " + ProtocolVersion.ToString() + FiscalTypeString;
                 }
             }
 

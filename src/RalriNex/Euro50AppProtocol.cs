@@ -3202,7 +3202,7 @@ namespace Telbetec.RalriNex
                 try
                 {
                     deviceErrorCode = (uint)(int.Parse(ecrErrorCode) + 4294967296);
-                    ecrErrorCode = HexNum.NumToHex((uint)deviceErrorCode, 8);
+                    ecrErrorCode = HexNum.NumToHex(deviceErrorCode, 8);
                 }
                 catch (Exception ex)
                 {
@@ -3214,7 +3214,7 @@ namespace Telbetec.RalriNex
                 try
                 {
                     deviceErrorCode = uint.Parse(ecrErrorCode);
-                    ecrErrorCode = HexNum.NumToHex((uint)deviceErrorCode, 8);
+                    ecrErrorCode = HexNum.NumToHex(deviceErrorCode, 8);
                 }
                 catch (Exception ex)
                 {

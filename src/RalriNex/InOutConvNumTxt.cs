@@ -124,7 +124,7 @@ namespace Telbetec.RalriNex
                 return retVal;
             }
             catch (Exception)
-            {   f_Output = (byte)0;
+            {   f_Output = 0;
                 switch (m_BoolErr)
                 {   case ConvErrLevel.Error: return eGRetVal.InvalidInputDataType;
                     case ConvErrLevel.Warning: return eGRetVal.InvalidInputValueWarning;

@@ -32,7 +32,7 @@ namespace Telbetec.RalriNex
 
 		public static eGRetVal GetText(string language, InternalTexts textMessage, out string message)
 		{
-			return GetTextByID(language, (uint)(int)textMessage + 0x80000000u, out message);
+			return GetTextByID(language, (uint)textMessage + 0x80000000u, out message);
 		}
 
 		public static eGRetVal GetTextByID(string language, uint messageIndex, out string message)
