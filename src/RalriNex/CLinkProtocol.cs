@@ -554,8 +554,7 @@ namespace Telbetec.RalriNex
                 m_LinkState = eLinkCommStates.Connected;
                 Disconnect();
                 //niekedy sa stane, ze vyskoci, ze je port uz otvoreny
-                String strTmp = exc.Message;
-                ErrorMessage = strTmp;
+                ErrorMessage = exc.Message;
                 return eGRetVal.PortOpeningError;
             }
             try

@@ -201,8 +201,7 @@ namespace Telbetec.RalriNex
         private static bool IsNumber(String number)
         {
             if (String.IsNullOrEmpty(number)) return false;
-            String chars = ("" + number);
-            foreach (char ch in chars)
+            foreach (char ch in number)
                 if (ch < '0' || ch > '9') return false;
             return true;
         }

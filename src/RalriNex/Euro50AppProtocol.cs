@@ -3343,8 +3343,7 @@ namespace Telbetec.RalriNex
         private string[] SplitData(string f_SourceData)
         {
             string[] splitRecord = null;
-            int i = m_SplitMode;
-            if (i == 3)
+            if (m_SplitMode == 3)
             {
                 if (f_SourceData.Length >= 14 && f_SourceData[8] == '_' && f_SourceData[13] == ':')
                 {

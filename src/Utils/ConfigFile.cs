@@ -221,8 +221,7 @@ namespace Telbetec.Utils
                 uint l_CRC32 = s_BinaryFile.ReadUInt32();
                 uint l_StringLength = s_BinaryFile.ReadUInt32();
 
-                uint l_TestCrc32 = CalculateCRC32();
-                if (l_TestCrc32 != l_CRC32) return l_Ret;
+                if (CalculateCRC32() != l_CRC32) return l_Ret;
                 if (!Encoding.UTF8.GetString(l_Data).Equals("E50cfg")) return l_Ret;
                 if (s_FileVersion != 1) return eGRetVal.ConfigFileVersionError_NewerVersion;
                 if (l_StringLength >= s_FileStream.Length) return l_Ret;
