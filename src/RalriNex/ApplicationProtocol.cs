@@ -735,7 +735,7 @@ namespace Telbetec.RalriNex
             int nIndex;
             if (f_ModeSplit == null)
             {
-                f_ModeSplit = new char[4];
+                f_ModeSplit = new char[c_ReportTypesCount];
             }
 
             #region split mode string

@@ -3632,7 +3632,7 @@ namespace Telbetec.RalriNex
                     break;
             }
 
-            char[] FilePart = new char[4];
+            char[] FilePart = new char[c_ReportTypesCount];
             Result = SplitReportType(f_Mode, ref FilePart, out _);
             if (Result != eGRetVal.AllOk)
             {

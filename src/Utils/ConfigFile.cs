@@ -165,8 +165,8 @@ namespace Telbetec.Utils
             int l_FileVersion;
             if (!int.TryParse(l_Version.Remove(0, "FileVersion=".Length), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out l_FileVersion)) return eGRetVal.ConfigFileVersionError_DataMismatch;
             FileVersion = l_FileVersion;
-            if (FileVersion > 13 /* last version the application can handle*/) return eGRetVal.ConfigFileVersionError_NewerVersion;
-            if (FileVersion < 13 /* last version the application can handle*/) return eGRetVal.ConfigFileVersionError_OldVersion;
+            if (FileVersion > CCommLib.s_MAX_CONFIG_VERSION) return eGRetVal.ConfigFileVersionError_NewerVersion;
+            if (FileVersion < CCommLib.s_MIN_CONFIG_VERSION) return eGRetVal.ConfigFileVersionError_OldVersion;
 
             if (!CCommLib.SetDateAndTimeOfBuildFromProtocolFile(l_VersionFileData)) return eGRetVal.ConfigFileVersionError_OldVersion;
             return l_Ret;
