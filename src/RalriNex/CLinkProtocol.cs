@@ -500,12 +500,12 @@ namespace Telbetec.RalriNex
                         m_Port.DataBits = DatBits;
                         return eGRetVal.AllOk;
                     case "refresh_time":
-                        int ErrorCode = Int32.Parse(f_Value);
-                        if (ErrorCode < 1 || ErrorCode > 100)
+                        int refreshTime = Int32.Parse(f_Value);
+                        if (refreshTime < 1 || refreshTime > 100)
                         {
                             return eGRetVal.ConfigValueOutOfRange;
                         }
-                        m_RefreshTime = ErrorCode;
+                        m_RefreshTime = refreshTime;
                         return eGRetVal.AllOk;
                     default:
                         return base.SetConfigValue(f_Name, f_Value);

@@ -426,7 +426,7 @@ namespace Telbetec.RalriNex
                 {
                     return;
                 }
-                int retryCount = 0;
+                int setCount = 0;
                 foreach (KeyValuePair<string, string> pair in CashRegCap)
                 {
                     if (!string.IsNullOrEmpty(pair.Key) && !string.IsNullOrEmpty(pair.Value))
@@ -434,7 +434,7 @@ namespace Telbetec.RalriNex
                         if (pair.Key.StartsWith(identStr) &&
                             valuesList.SetValue(pair.Key.Substring(identStr.Length), pair.Value, rewrite))
                         {
-                            retryCount++;
+                            setCount++;
                         }
                     }
                 }

@@ -4655,12 +4655,12 @@ namespace Telbetec.RalriNex
                 }
                 if (minParams > 0 || !string.IsNullOrEmpty(f_Parameters))
                 {
-                    retValue = HdType.SetDataFromUser(f_Parameters, minParams, maxParams, out int iTest);
+                    retValue = HdType.SetDataFromUser(f_Parameters, minParams, maxParams, out int itemCount);
                     if (retValue != eGRetVal.AllOk)
                     {
                         return LeaveFunction(FunctionLevel.External, retValue);
                     }
-                    if (minParams > iTest)
+                    if (minParams > itemCount)
                     {
                         return LeaveFunction(FunctionLevel.External, eGRetVal.InvalidInputZeroData);
                     }
@@ -4675,7 +4675,7 @@ namespace Telbetec.RalriNex
                         }
                     }
 
-                    f_Parameters = HdType.GetDataForEcr(iTest);
+                    f_Parameters = HdType.GetDataForEcr(itemCount);
                 }
             }
             else if (retValue == eGRetVal.InvalidValue)

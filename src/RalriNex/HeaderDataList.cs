@@ -1607,12 +1607,12 @@ namespace Telbetec.RalriNex
         public eGRetVal SetData(string f_HeaderName, string f_NewData)
         {
             int itemPos;
-            eGRetVal data = FindHeader(f_HeaderName, out itemPos);
-            if (data == eGRetVal.AllOk)
+            eGRetVal rtnVal = FindHeader(f_HeaderName, out itemPos);
+            if (rtnVal == eGRetVal.AllOk)
             {
                 m_Items[itemPos].SetDataFromEcr(f_NewData);
             }
-            return data;
+            return rtnVal;
         }
 
         /// <summary>
@@ -1663,7 +1663,7 @@ namespace Telbetec.RalriNex
             }
             int arrayFlow = 0;
             bool allOk = false;
-            bool someFound = false;
+            bool unknownHeader = false;
             while (arrayFlow < maxCounter)
             {
                 eGRetVal recordStatus = SetData(headerArrayList[arrayFlow], dataArrayList[arrayFlow]);
@@ -1678,7 +1678,7 @@ namespace Telbetec.RalriNex
                             f_UnknownData.Append(m_EcrItemSeparator);
                             f_UnknownData.Append(dataArrayList[arrayFlow]);
                         }
-                        someFound = true;
+                        unknownHeader = true;
                         break;
                     default:
                         return recordStatus;
@@ -1691,11 +1691,11 @@ namespace Telbetec.RalriNex
                 f_UnknownData.Append(dataArrayList[arrayFlow]);
                 arrayFlow++;
             }
-            if (someFound && allOk)   //at least one header == OK
+            if (unknownHeader && allOk)   //at least one header == OK
             {
                 return eGRetVal.UnknownSomeHeaderItems;
             }
-            if (someFound && !allOk)     //nothing found in header
+            if (unknownHeader && !allOk)     //nothing found in header
             {
                 return eGRetVal.UnknownAllHeaderItems;
             }
