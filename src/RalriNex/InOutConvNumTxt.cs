@@ -296,7 +296,7 @@ namespace Telbetec.RalriNex
             sbNum.Append(integerDecPart);
             if (fractDecPart > 0) sbNum.Append('.');
             while (fractDecPart > 0)
-            {   fractDecPart *= 10; ;
+            {   fractDecPart *= 10;
                 integerDecPart = decimal.Truncate(fractDecPart);
                 fractDecPart -= integerDecPart;
                 sbNum.Append(integerDecPart);

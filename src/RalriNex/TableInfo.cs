@@ -161,7 +161,7 @@ namespace Telbetec.RalriNex {
                 }
                 if (it.StartsWith(f_Name)) {
                     f_Value = it;
-                    return eGRetVal.AllOk; ;
+                    return eGRetVal.AllOk;
                 }
             }
             return eGRetVal.UnknownVariable;
@@ -170,7 +170,7 @@ namespace Telbetec.RalriNex {
         public eGRetVal GetMapping(string f_SrcName, out string f_DstName, bool f_FromUser) {
             if (DisableTransformHead) {
                 f_DstName = f_SrcName;
-                return eGRetVal.AllOk; ;
+                return eGRetVal.AllOk;
             }
 
             f_DstName = null;
@@ -233,7 +233,7 @@ namespace Telbetec.RalriNex {
             eGRetVal result;
             result = GetItemByName(f_Name, out f_Value);
             if (result != eGRetVal.AllOk) {
-                return result; ;
+                return result;
             }
             //Rozdelim riadok v tvare "AAA|BBB" na "AAA" a "BBB"
             string[] arr = null;
