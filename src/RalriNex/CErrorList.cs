@@ -175,16 +175,14 @@ namespace Telbetec.RalriNex
 
                                                           new sErrorList(0x810100ED , eGRetVal.FullFM_TaxChangeArea),
 
-                                                          new sErrorList(0x810100F7 , eGRetVal.DayOpenedMoreThan_24_hours),
                                                           new sErrorList(0x81010100 , eGRetVal.DischargedBattery_ConnectAdapter),
 
                                                           new sErrorList(0x81010103 , eGRetVal.UnblockReportRequired),
 
                                                           new sErrorList(0x810100E0 , eGRetVal.OpenDay),
                                                           new sErrorList(0x810100E1 , eGRetVal.CloseDay),
-                                                          new sErrorList(0x810100E3 , eGRetVal.PersonalisationRequired),
-                                                          new sErrorList(0x810100E4 , eGRetVal.PrinterLostPower),
                                                           new sErrorList(0x810100F7 , eGRetVal.FinancialReportRequired),
+                                                          new sErrorList(0x810100F7 , eGRetVal.DayOpenedMoreThan_24_hours),
 
                                                           new sErrorList(0x81010200 , eGRetVal.EuroTransitionMissing),
                                                           new sErrorList(0x81010201 , eGRetVal.EcrResponse_NotInitialized),
@@ -212,6 +210,8 @@ namespace Telbetec.RalriNex
                                                           new sErrorList(0x810100E3 , eGRetVal.JournalFull_95_percent),
                                                           new sErrorList(0x810A001B , eGRetVal.JournalFull_95_percent),
                                                           new sErrorList(0x810100E4 , eGRetVal.JournalFull_MakeReport),
+                                                          new sErrorList(0x810100E3 , eGRetVal.PersonalisationRequired),
+                                                          new sErrorList(0x810100E4 , eGRetVal.PrinterLostPower),
                                                           new sErrorList(0x810100E5 , eGRetVal.JournalFull),
                                                           new sErrorList(0x810A0004 , eGRetVal.AuditMemryNotClaimed),
                                                           new sErrorList(0x810A0009 , eGRetVal.JournalFull),

@@ -221,16 +221,14 @@ namespace Telbetec.RalriNex
 
          new ErrorListValues(0x_81010102, eGRetVal.EmptyTPN_chD),                         // 2164326658 + 0x81010000 = NIP empty. Need NIP number (TPN) in payer mode.
          new ErrorListValues(0x_810100ED, eGRetVal.FullFM_TaxChangeArea),                 // 2164326637 + 0x81010000 = FullFM_TaxChangeArea
-         new ErrorListValues(0x_810100F7, eGRetVal.DayOpenedMoreThan_24_hours),           // 2164326647 + 0x81010000 = DayOpenedMoreThan_24_hours
 
          new ErrorListValues(0x_81010100, eGRetVal.DischargedBattery_ConnectAdapter),     // 2164326656 + 0x81010000 = Discharged battery, connect the adapter
          new ErrorListValues(0x_81010103, eGRetVal.UnblockReportRequired),                // 2164326659 + 0x81010000 = 0x81010103 Unblock Report Required (written to journal)
 
          new ErrorListValues(0x_810100E0, eGRetVal.OpenDay),                              // 2164326624 + 0x81010000 = 0x810100E0 Open Day
          new ErrorListValues(0x_810100E1, eGRetVal.CloseDay),                             // 2164326625 + 0x81010000 = 0x810100E1 Close Day
-         new ErrorListValues(0x_810100E3, eGRetVal.PersonalisationRequired),              // 2164326627 + 0x81010000 = 0x810100E3 Personalisation Required
-         new ErrorListValues(0x_810100E4, eGRetVal.PrinterLostPower),                     // 2164326628 + 0x81010000 = 0x810100E4 Printer has lost power
          new ErrorListValues(0x_810100F7, eGRetVal.FinancialReportRequired),              // 2164326647 + 0x81010000 = 0x810100F7 Financial report required
+         new ErrorListValues(0x_810100F7, eGRetVal.DayOpenedMoreThan_24_hours),           // 2164326647 + 0x81010000 = DayOpenedMoreThan_24_hours
 
          new ErrorListValues(0x_81010200, eGRetVal.EuroTransitionMissing),                // 2164326912 + 0x81010000 = 0x81010200 Euro Transition Missing
          new ErrorListValues(0x_81010201, eGRetVal.EcrResponse_NotInitialized),           // 2164326913 + 0x81010000 = 0x81010201 Ecr is not initialized
@@ -256,6 +254,8 @@ namespace Telbetec.RalriNex
          new ErrorListValues(0x_810100E3, eGRetVal.JournalFull_95_percent),               // 2164326627 + 0x81010000 = 0x810100E3 Journal is <95% full
          new ErrorListValues(0x_810A001B, eGRetVal.JournalFull_95_percent),               // 2164916251 + 0x810A0000 = 0x810A001B Journal is <95% full
          new ErrorListValues(0x_810100E4, eGRetVal.JournalFull_MakeReport),               // 2164326628 + 0x81010000 = 0x810100E4 Journal is full, must make reports
+         new ErrorListValues(0x_810100E3, eGRetVal.PersonalisationRequired),              // 2164326627 + 0x81010000 = 0x810100E3 Personalisation Required
+         new ErrorListValues(0x_810100E4, eGRetVal.PrinterLostPower),                     // 2164326628 + 0x81010000 = 0x810100E4 Printer has lost power
          new ErrorListValues(0x_810100E5, eGRetVal.JournalFull),                          // 2164326629 + 0x81010000 = 0x810100E5 Journal is full
          new ErrorListValues(0x_810A0004, eGRetVal.AuditMemryNotClaimed),                 // 2164916228 + 0x810A0000 = Audit Memory is not claimed yet.
          new ErrorListValues(0x_810A0009, eGRetVal.JournalFull),                          // 2164916233 + 0x810A0000 = 0x810A0009 Journal is full

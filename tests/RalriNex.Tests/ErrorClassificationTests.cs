@@ -24,6 +24,19 @@ namespace Telbetec.RalriNex.Tests
 		}
 
 		[Fact]
+		public void DeviceErrorNumbersAreTranslated()
+		{
+			Assert.True(ErrorTranslator.FindError(ErrorListType.Euro50reply, 0x810100E3, out eGRetVal error));
+			Assert.Equal(eGRetVal.JournalFull_95_percent, error);
+			Assert.True(ErrorTranslator.FindError(ErrorListType.Euro50reply, 0x810100E4, out error));
+			Assert.Equal(eGRetVal.JournalFull_MakeReport, error);
+			Assert.True(ErrorTranslator.FindError(ErrorListType.Euro50reply, 0x810100F7, out error));
+			Assert.Equal(eGRetVal.FinancialReportRequired, error);
+			Assert.True(ErrorTranslator.FindError(ErrorListType.Euro50reply, 0, out error));
+			Assert.Equal(eGRetVal.AllOk, error);
+		}
+
+		[Fact]
 		public void CallOnUninitialisedLibraryIsRefused()
 		{
 			using (var lib = new CCommLib())
