@@ -2656,7 +2656,7 @@ namespace Telbetec.RalriNex
                 int f_nRangeMin, f_nRangeMax;
                 try
                 {
-                    f_nRangeMin = int.Parse(f_RangeMin);
+                    f_nRangeMin = String.IsNullOrEmpty(f_RangeMin) ? f_CfgMin : int.Parse(f_RangeMin);
                 }
                 catch
                 {
@@ -2664,7 +2664,7 @@ namespace Telbetec.RalriNex
                 }
                 try
                 {
-                    f_nRangeMax = int.Parse(f_RangeMax);
+                    f_nRangeMax = String.IsNullOrEmpty(f_RangeMax) ? f_CfgMax : int.Parse(f_RangeMax);
                 }
                 catch
                 {

@@ -3680,11 +3680,12 @@ namespace Telbetec.RalriNex
             }
             if (Result == eGRetVal.AllOk)
             {
-                if (!int.TryParse(f_RangeMin, NumberStyles.None, CultureInfo.CurrentCulture, out int lStart))
+                int lStart = iMinimum, lEnd = iMaximum;
+                if (!string.IsNullOrEmpty(f_RangeMin) && !int.TryParse(f_RangeMin, NumberStyles.None, CultureInfo.CurrentCulture, out lStart))
                 {
                     return LeaveFunction(FunctionLevel.External, false, eGRetVal.InvalidInputDataType);
                 }
-                if (!int.TryParse(f_RangeMax, NumberStyles.None, CultureInfo.CurrentCulture, out int lEnd))
+                if (!string.IsNullOrEmpty(f_RangeMax) && !int.TryParse(f_RangeMax, NumberStyles.None, CultureInfo.CurrentCulture, out lEnd))
                 {
                     return LeaveFunction(FunctionLevel.External, false, eGRetVal.InvalidInputDataType);
                 }
