@@ -206,7 +206,7 @@ namespace Telbetec.Utils
         }
         public static int SumValues(this byte[] data, int start, int length)
         {
-            byte sum = 0;
+            int sum = 0;
             for (int i = start; i < start + length; i++) { sum += data[i]; }
             return sum;
         }
