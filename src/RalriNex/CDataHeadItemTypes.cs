@@ -331,7 +331,7 @@ namespace Telbetec.RalriNex
             if (CTableInfo.SplitDataCfg(f_CfgString, "Len", out m_InternalLength) != eGRetVal.AllOk)
                 m_InternalLength = 6;
             m_EcrTimeSeparator = (char)0;
-            if (CTableInfo.SplitDataCfg(f_CfgString, "Sep", out f_StringSeparator) != eGRetVal.AllOk)
+            if (CTableInfo.SplitDataCfg(f_CfgString, "Sep", out f_StringSeparator) == eGRetVal.AllOk)
             {
                 if (f_StringSeparator != null && f_StringSeparator.Length == 1)
                     m_EcrTimeSeparator = f_StringSeparator[0];
@@ -448,13 +448,21 @@ namespace Telbetec.RalriNex
             }
         }
 
+        public override void SetDataFromEcr(string f_EcrValue)
+        {
+            if (m_EcrTimeSeparator != 0)
+                f_EcrValue = RemoveTimeSeparator(f_EcrValue, m_EcrTimeSeparator);
+            base.SetDataFromEcr(f_EcrValue);
+        }
+
         public override string GetDataForEcr()
         {
+            string EcrTime = m_DataValue;
             if (m_InternalLength == 4 && m_DataValue.Length == 6)
-                return m_DataValue.Substring(0, 4);
+                EcrTime = m_DataValue.Substring(0, 4);
             else if (m_InternalLength == 6 && m_DataValue.Length == 4)
-                return m_DataValue + "00";
-            return m_DataValue;
+                EcrTime = m_DataValue + "00";
+            return m_EcrTimeSeparator == 0 ? EcrTime : AddTimeSeparator(EcrTime, m_EcrTimeSeparator.ToString());
         }
     }
 
